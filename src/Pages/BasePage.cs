@@ -1,0 +1,14 @@
+using Microsoft.Maui.Controls;
+using QuaroVio.ViewModels;
+
+namespace QuaroVio.Pages
+{
+    /// <summary>
+    /// Shared base for the app's pages; it adds no members to ContentPage.
+    /// </summary>
+    public class BasePage : ContentPage
+    {
+
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace QuaroVio {
+    public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant {
+        public Resource() {
+        }
+    }
+}
