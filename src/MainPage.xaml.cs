@@ -3,7 +3,6 @@ using QuaroVio.Models;
 using QuaroVio.Models.ViewModels;
 using QuaroVio.Pages;
 using QuaroVio.Resources;
-using QuaroVio.Toast;
 
 namespace QuaroVio
 {

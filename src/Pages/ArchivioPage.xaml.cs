@@ -164,7 +164,7 @@ namespace QuaroVio.Pages
                 _isLoadingPosts = true;
                 _currentPagePosts++;
                 _parametri!.Page = _currentPagePosts;
-                _parametri.Type = "posts";
+                _parametri.Type = "post";
 
                 await ViewModel.LoadMoreSearchDataAsync(_parametri);
                 _isLoadingPosts = false;

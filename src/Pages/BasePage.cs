@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls;
-using QuaroVio.ViewModels;
 
 namespace QuaroVio.Pages
 {

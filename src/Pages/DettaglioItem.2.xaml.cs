@@ -1,11 +1,8 @@
 using QuaroVio.Models;
-using QuaroVio.Views;
 using QuaroVio.Controls;
 using QuaroVio.Helpers;
 using QuaroVio.Services;
 using QuaroVio.Resources;
-using QuaroVio.Services.Interfaces;
-using QuaroVio.ViewsModels;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace QuaroVio.Pages

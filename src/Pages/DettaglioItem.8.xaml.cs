@@ -2,11 +2,9 @@ using Microsoft.Maui.Controls;
 using System.Web;
 using QuaroVio.Models;
 using QuaroVio.Services;
-using QuaroVio.Utils;
 
 namespace QuaroVio.Pages;
 
-[Microsoft.Maui.Controls.Xaml.XamlFilePath("Pages\\DettaglioItem.xaml")]
 public partial class DettaglioItem : ContentPage
 {
     private sealed partial class DetailState

@@ -1,7 +1,6 @@
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.ApplicationModel;
-using QuaroVio.Code.Bl;
 
 namespace QuaroVio.Pages;
 

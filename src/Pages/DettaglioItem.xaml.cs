@@ -6,7 +6,7 @@ using Microsoft.Maui.ApplicationModel;
 using QuaroVio.Models;
 using QuaroVio.Controls;
 using QuaroVio.Resources;
-using QuaroVio.Services.GeolocationBackgroundTask;
+using static QuaroVio.Services.GeolocationBackgroundTask;
 
 namespace QuaroVio.Pages;
 
@@ -45,38 +45,6 @@ public partial class DettaglioItem : ContentPage
             // This may run on the location task's thread, so CaricaPosizioneAsync marshals its
             // label update to the main thread.
             CaricaPosizioneAsync();
-        }
-    }
-
-    protected override async void OnAppearing()
-    {
-        base.OnAppearing();
-        
-        // Mostra la TabBar quando si apre la pagina di dettaglio
-        Shell.SetTabBarIsVisible(this, true);
-
-        // The visibility switch below must wait for the load to finish, because a null Item after
-        // it is the only signal that the point of interest could not be shown.
-        await ViewModel.LoadData(_idItem);
-
-        // Se l'item è stato trovato, nasconde l'errore e mostra i dati
-        if (ViewModel.Item != null)
-        {
-            secErrore.IsVisible = false;
-            // Setting HeightRequest to 0 as well as hiding the error section keeps it from
-            // reserving space above the data section.
-            secErrore.HeightRequest = 0;
-            secDati.IsVisible = true;
-            HeartButton.IsVisible = true;
-            GifTraveler.IsVisible = true;
-        }
-        else
-        {
-            secErrore.IsVisible = true;
-            HeartButton.IsVisible = false;
-            secDati.IsVisible = false;
-            controlErrore.MessaggioErrore = LocalizationResourceManager.GetString("Errore nel caricamento dei dati");
-            GifTraveler.IsVisible = false;
         }
     }
 

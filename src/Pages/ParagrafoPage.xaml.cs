@@ -26,6 +26,8 @@ public partial class ParagrafoPage : ContentPage
 				// and shows an empty page with only the default title.
 				_navigationDataService.RemoveData("paragrafo");
 				Title = _paragrafo.Titolo;
+				// The media links section binds the paragraph's Media.
+				BindingContext = _paragrafo;
                 // Every section starts hidden and is shown only when its data is non-empty;
                 // sezioneTitolo is shown if either subtitle or text has content.
                 lblSottotitolo.IsVisible = false;

@@ -118,10 +118,12 @@ namespace QuaroVio.Models.ViewModels
                 var json_res = JsonSerializer.Deserialize<ItemApi>(response);
 
                     if (json_res != null) {
-                        // A non-empty server message takes precedence, and Item is left as it was.
+                        // A non-empty server message takes precedence: Item is left as it was and
+                        // the message is the error the page shows.
                         if(json_res.Messaggio != "")
                         {
                             Messaggio = json_res.Messaggio;
+                            Errore = json_res.Messaggio;
                         }
                         else
                         {
