@@ -154,14 +154,8 @@ namespace QuaroVio.Services
                 }
             });
 
-            // While a warning page pushed by this task is still showing, the whole cycle is
-            // skipped. The flag alone is not enough, because the page may have been closed from
-            // elsewhere.
-            if (_isModalPageOpen && (isNoGPSOpenLocally || isNoNotificheOpenLocally))
-            {
-                return;
-            }
-
+            // A warning page pushed by this task stays while its cause stays: the cycle goes on, so
+            // that the page is closed below once the permission has come back.
             try
             {
                 var status = await RequestLocationPermissionsAsync();

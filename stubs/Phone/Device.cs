@@ -147,7 +147,7 @@ public sealed class Device : IPreferences, IGeolocation, ILauncher, IConnectivit
 
         private static bool AlertPrefix(AlertArguments arguments)
         {
-            _current._output.WriteLine($"alert: {arguments.Title}: {arguments.Message}");
+            _current._output.WriteLine($"alert: {arguments.Title}: {arguments.Message?.ReplaceLineEndings(" ")}");
             arguments.SetResult(false);
             return false;
         }

@@ -265,6 +265,13 @@ public sealed class Phone : IDisposable
         Settle();
     }
 
+    /// <summary>Pushes a page the app would open itself, for a test that can't reach it by taps.</summary>
+    public void Push(Func<Page> create)
+    {
+        _loop.Invoke(() => Shell.CurrentPage.Navigation.PushAsync(create()));
+        Settle();
+    }
+
     public void Sleep()
     {
         _loop.Invoke(() => ((IWindow)_window).Stopped());
