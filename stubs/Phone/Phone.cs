@@ -65,6 +65,9 @@ public sealed class Phone : IDisposable
         // The phone is set to Italian.
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("it-IT");
         CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("it-IT");
+        // Each start is a launch in a new process: the app's process-wide singletons start afresh.
+        foreach (var type in new[] { typeof(QuaroVio.Services.GeolocationBackgroundTask), typeof(QuaroVio.Services.ApiService), typeof(QuaroVio.Services.NavigationDataService) })
+            type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic)!.SetValue(null, null);
         _loop = new MainLoop(ex =>
         {
             Crashes.Add(ex);

@@ -62,6 +62,8 @@ public class SearchArchiveTests : PhoneTest
         var archive = Screen();
         Assert.StartsWith("page: ArchivioPage: natura", archive);
         Assert.Contains("[TitoloDestinazioni] Destinazioni\nhttps://media.quarovio.example/img/borgo.jpg\nBorgo di Quaroni", archive.ReplaceLineEndings("\n"));
+        // Excerpts are cut to 100 characters.
+        Assert.Contains("\nQuaroni è un borgo medievale che domina la valle del fiume Vio. Le sue mura custodiscono piazze, chi...\n", archive.ReplaceLineEndings("\n"));
         Assert.Contains("Itinerari turistici", archive);
         Assert.Contains("Tappe", archive);
         Assert.Contains("Esperienze", archive);

@@ -57,7 +57,11 @@ public class ViaggioAltroTests : PhoneTest
         Phone.Tab("Altro");
 
         Phone.Tap("I miei preferiti");
-        Assert.StartsWith("page: Preferiti", Screen());
+        var preferiti = Screen();
+        Assert.StartsWith("page: Preferiti", preferiti);
+        Assert.Contains("Salva le tue esperienze preferite e scopri i pin colorati della mappa.", preferiti);
+        Assert.Contains("[lblNoPreferiti] Non hai ancora aggiunto nessun preferito", preferiti);
+        Assert.DoesNotContain("[sezioneListaPreferiti]", preferiti);
         Phone.Back();
 
         Phone.Tap("Magazine");
