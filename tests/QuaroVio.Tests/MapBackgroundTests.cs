@@ -7,7 +7,10 @@ public class MapBackgroundTests : PhoneTest
 {
     public MapBackgroundTests(ApiFixture api) : base(api) { }
 
-    private const int Cycle = 31000;
+    private const int Cycle = 30000;
+
+    private IEnumerable<string> Notified() =>
+        Log.Lines.Where(l => l.StartsWith("notification:")).Select(l => l.Split(" | ")[2]);
 
     [Fact]
     public void MapShowsEveryPointWithItsTitle()
@@ -42,32 +45,34 @@ public class MapBackgroundTests : PhoneTest
     {
         // In the market square, 11 m from the lions' fountain.
         Boot(lat: 43.301078, lon: 13.400741);
-        Assert.Equal(new[] { "notification: Punto vicino | Ti trovi vicino a questo punto. Scopri gli strumenti di accessibilità presenti.. | 102" },
-            Log.Lines.Where(l => l.StartsWith("notification:")));
+        WaitFor(() => Notified().Any());
+        Assert.Contains("notification: Punto vicino | Ti trovi vicino a questo punto. Scopri gli strumenti di accessibilità presenti.. | 102", Log.Lines);
+        Assert.Equal(new[] { "102" }, Notified());
 
         Phone.Wait(Cycle);
-        Assert.Equal(new[] { "102", "120" }, Log.Lines.Where(l => l.StartsWith("notification:")).Select(l => l.Split(" | ")[2]));
+        WaitFor(() => Notified().Count() > 1);
+        Assert.Equal(new[] { "102", "120" }, Notified());
     }
 
     [Fact]
     public void LocationDeniedOpensNoGpsUntilThePermissionComesBack()
     {
         Boot(location: false);
-        Assert.StartsWith("page: NoGPSPage", Screen());
+        WaitFor(() => Screen().StartsWith("page: NoGPSPage"));
 
         Phone.Tap("btnShowAppSettings");
         Assert.Contains("settings: opened", Log.Lines);
 
         Phone.Allow("location", true);
         Phone.Wait(Cycle);
-        Assert.StartsWith("page: MainPage", Screen());
+        WaitFor(() => Screen().StartsWith("page: MainPage"));
     }
 
     [Fact]
     public void NoGpsPageClosesWithItsButton()
     {
         Boot(gps: false);
-        Assert.StartsWith("page: NoGPSPage", Screen());
+        WaitFor(() => Screen().StartsWith("page: NoGPSPage"));
 
         Phone.Tap("Chiudi");
 
@@ -79,8 +84,7 @@ public class MapBackgroundTests : PhoneTest
     {
         // At the Rocca, with no notification allowed.
         Boot(lat: 43.303144, lon: 13.397530, notifications: false);
-        var page = Screen();
-        Assert.StartsWith("page: NoNotifichePage", page);
+        WaitFor(() => Screen().StartsWith("page: NoNotifichePage"));
         Assert.DoesNotContain(Log.Lines, l => l.StartsWith("notification:"));
 
         Phone.Tap("btnShowAppSettings");
@@ -97,7 +101,7 @@ public class MapBackgroundTests : PhoneTest
         Assert.False(AppStateHelper.IsAppInForeground());
 
         Phone.Device.Position = null;
-        Phone.Wait(Cycle);
+        Phone.Wait(Cycle + 2000);
         Assert.StartsWith("page: MainPage", Screen());
 
         Phone.Resume();

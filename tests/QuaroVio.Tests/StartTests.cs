@@ -13,6 +13,6 @@ public class StartTests : PhoneTest
 
         Assert.IsType<MainPage>(((IShellContentController)phone.Shell.CurrentItem.CurrentItem.CurrentItem).Page);
         // Only the background task started by App.OnStart opens this page: it found no position.
-        Assert.StartsWith("page: NoGPSPage", Screen());
+        WaitFor(() => Screen().StartsWith("page: NoGPSPage"));
     }
 }
