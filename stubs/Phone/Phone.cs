@@ -85,6 +85,9 @@ public sealed class Phone : IDisposable
             ((Application)app).Handler = new HostHandler(context);
             _window = (Window)app.CreateWindow(new ActivationState(context));
             _window.Handler = new HostHandler(context);
+            // As on a platform, the shell has its handler before the window is created: an alert
+            // that App.OnStart asks for then shows.
+            GiveHandlers();
             int before = _loop.PendingOperations;
             ((IWindow)_window).Created();
             // App.OnStart awaits the background task, which runs for the whole session.
@@ -103,15 +106,7 @@ public sealed class Phone : IDisposable
             bool created = false;
             _loop.Invoke(() =>
             {
-                // Pages on screen get a handler, as a platform gives them: their alerts then show.
-                foreach (var page in new Page[] { Shell, Shell.CurrentPage }.Concat(Shell.Navigation.NavigationStack).Concat(Shell.Navigation.ModalStack))
-                {
-                    if (page != null && page.Handler == null)
-                    {
-                        page.Handler = new HostHandler(_window.Handler.MauiContext);
-                        created = true;
-                    }
-                }
+                created = GiveHandlers();
                 var content = (IShellContentController)Shell.CurrentItem?.CurrentItem?.CurrentItem;
                 if (content != null && content.Page == null)
                 {
@@ -124,7 +119,22 @@ public sealed class Phone : IDisposable
         _loop.WaitIdle();
     }
 
-    /// <summary>Runs one command line; returns false for quit.</summary>
+    /// <summary>Pages on screen get a handler, as a platform gives them: their alerts then show.</summary>
+    private bool GiveHandlers()
+    {
+        bool given = false;
+        foreach (var page in new Page[] { Shell, Shell.CurrentPage }.Concat(Shell.Navigation.NavigationStack).Concat(Shell.Navigation.ModalStack))
+        {
+            if (page != null && page.Handler == null)
+            {
+                page.Handler = new HostHandler(_window.Handler.MauiContext);
+                given = true;
+            }
+        }
+        return given;
+    }
+
+        /// <summary>Runs one command line; returns false for quit.</summary>
     public bool Run(string line)
     {
         var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);

@@ -72,5 +72,7 @@ public class HomeTests : PhoneTest
         Assert.Contains("[controlErrore]", home);
         Assert.Contains("Connection refused", home);
         Assert.DoesNotContain("[btnShowMore]", home);
+        // The background task's first cycle, run from App.OnStart, fails on the markers request.
+        Assert.Contains("alert: Errore: Errore nel rilevamento della posizione: Connection refused (localhost:5080)", Log.Lines);
     }
 }

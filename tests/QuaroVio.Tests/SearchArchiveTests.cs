@@ -110,6 +110,17 @@ public class SearchArchiveTests : PhoneTest
     }
 
     [Fact]
+    public void ThemeWithNoContentShowsTheApiMessage()
+    {
+        Boot();
+        Phone.Tab("Inizia il viaggio");
+
+        Phone.Tap("Benessere");
+
+        Assert.Contains("Nessun risultato per questa ricerca", Screen());
+    }
+
+    [Fact]
     public void MediaArchivePagesSearchesAndOpensAnItem()
     {
         Boot();
