@@ -134,7 +134,7 @@ public sealed class Phone : IDisposable
         return given;
     }
 
-        /// <summary>Runs one command line; returns false for quit.</summary>
+    /// <summary>Runs one command line; returns false for quit.</summary>
     public bool Run(string line)
     {
         var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
