@@ -56,9 +56,8 @@ public partial class Preferiti : ContentPage
                     string jsonResponse = await apiService.GetStringAsync(url);
                     var apiResponse = JsonSerializer.Deserialize<CardPreferiti>(jsonResponse);
 
-                    // Data must be non-null here; an empty Data leaves the empty-list message
-                    // hidden.
-                    if (apiResponse != null && apiResponse.Data.Count > 0)
+                    // A missing or empty Data shows the empty-list message again.
+                    if (apiResponse != null && apiResponse.Data?.Count > 0)
                     {
                         // Items are added only on the UI thread: the ObservableCollection is bound
                         // to the CollectionView, so it must not be changed from the Task.Run
@@ -72,6 +71,10 @@ public partial class Preferiti : ContentPage
 
                             sezioneListaPreferiti.IsVisible = true;
                         });
+                    }
+                    else
+                    {
+                        MainThread.BeginInvokeOnMainThread(() => sezioneMessaggio.IsVisible = true);
                     }
 
                     // A non-empty Messaggio overrides the list even when Data held cards, hiding

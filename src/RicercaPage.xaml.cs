@@ -133,6 +133,7 @@ public partial class RicercaPage : ContentPage
     public async Task goSearch(string text, string lang, int page)
     {
         sezioneCaricaAltro.IsVisible = false;
+        _caricaAltro = false;
         sezioneLoading.IsVisible = true;
         sezioneMessaggio.IsVisible = false;
         sezionePlaceholder.IsVisible = false;
@@ -243,8 +244,9 @@ public partial class RicercaPage : ContentPage
                     });
                 }
 
-                // The server message is shown only when there are no semantic matches, so a "no
-                // results" text does not cover semantic cards already on screen.
+                // The server message is shown only when there are no semantic matches and no text
+                // results from earlier pages, so a "no results" text does not cover cards already
+                // on screen.
                 if (apiResponse != null && !string.IsNullOrEmpty(apiResponse.Messaggio) && semanticItems.Count == 0)
                 {
                     MainThread.BeginInvokeOnMainThread(() =>
@@ -252,11 +254,14 @@ public partial class RicercaPage : ContentPage
                         _currentPage = apiResponse.CurrentPage + 1;
 
                         sezioneLoading.IsVisible = false;
-                        _messaggio = apiResponse.Messaggio;
-                        lblMessaggio.Text = _messaggio;
+                        if (items.Count == 0)
+                        {
+                            _messaggio = apiResponse.Messaggio;
+                            lblMessaggio.Text = _messaggio;
 
-                        sezioneMessaggio.IsVisible = true;
-                        collectionResults.IsVisible = false;
+                            sezioneMessaggio.IsVisible = true;
+                            collectionResults.IsVisible = false;
+                        }
                         sezioneCaricaAltro.IsVisible = false;
                         _caricaAltro = false;
                     });
@@ -302,6 +307,7 @@ public partial class RicercaPage : ContentPage
             // Text results are cleared before a new first-page search so they are not appended to
             // the previous query's list.
             items.Clear();
+            _messaggio = "";
 
             sezioneMessaggio.IsVisible = true;
 

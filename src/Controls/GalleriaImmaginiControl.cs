@@ -22,7 +22,8 @@ namespace QuaroVio.Controls
                 typeof(List<ImageItem>),
                 typeof(GalleriaImmaginiControl),
                 new List<ImageItem>(),
-                BindingMode.TwoWay);
+                BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((GalleriaImmaginiControl)bindable).AggiornaVisibilitaLabelNote());
 
         public GalleriaImmaginiControl()
         {
@@ -46,8 +47,7 @@ namespace QuaroVio.Controls
             set
             {
                 SetValue(GalleriaImmaginiProperty, value);
-                // The hint visibility is recomputed here, when the list is assigned through this
-                // setter.
+                // The hint visibility is also recomputed when the list is set through a binding.
                 AggiornaVisibilitaLabelNote();
             }
         }

@@ -26,6 +26,10 @@ namespace QuaroVio.Pages
         private bool _isLoadingPosts = false;
         private ParametriRicerca? _parametri;
         /// <summary>
+        /// The archive's own type: the load handlers overwrite _parametri.Type with their group.
+        /// </summary>
+        private readonly string? _tipoArchivio;
+        /// <summary>
         /// Page 1 is the first page, so the first "load more" request asks for page 2.
         /// </summary>
         private int _currentPageDestinazioni = 1;
@@ -48,6 +52,7 @@ namespace QuaroVio.Pages
             lblMessaggioDesc.Text = LocalizationResourceManager.GetString("Torna indietro per trovare altri risultati");
 
             _parametri = parametri;
+            _tipoArchivio = parametri.Type;
             ViewModel = new RisultatiViewModel();
             BindingContext = ViewModel;
             _currentPageDestinazioni = 1;
@@ -88,9 +93,9 @@ namespace QuaroVio.Pages
                     Title = _parametri.Tema;
                 }
 
-                if (!string.IsNullOrEmpty(_parametri?.Type))
+                if (!string.IsNullOrEmpty(_tipoArchivio))
                 {
-                    Title = LocalizationResourceManager.GetString("Archivio_" + _parametri.Type);
+                    Title = LocalizationResourceManager.GetString("Archivio_" + _tipoArchivio);
                 }
 
                 if (!string.IsNullOrEmpty(_parametri?.Etichetta))
@@ -114,7 +119,7 @@ namespace QuaroVio.Pages
                     TitoloStrutture.IsVisible = false;
                 }
 
-                if (ViewModel.MessaggioApi != "")
+                if (!string.IsNullOrEmpty(ViewModel.MessaggioApi))
                 {
                     sezioneMessaggio.IsVisible = true;
                     lblMessaggio.Text = ViewModel.MessaggioApi;

@@ -13,8 +13,9 @@ namespace QuaroVio.Pages
         private int _idItem { get; set; }
 
         /// <summary>
-        /// Last URL seen by the navigating handler; a repeat of the same URL is cancelled, so one
-        /// link opens externally once per tap sequence.
+        /// Last URL seen by the navigating handler; a repeat of the same URL is cancelled. A link
+        /// handed to the launcher leaves the web view where it is, so it is not kept and the next
+        /// tap on it opens it again.
         /// </summary>
         string lastUrl = "";
 
@@ -59,7 +60,7 @@ namespace QuaroVio.Pages
     </style>
 </head>
 <body>
-    <p>" + ViewModel.Item.Contenuto + "</p>\r\n</body>\r\n</html>";
+    <p>" + ViewModel.Item?.Contenuto + "</p>\r\n</body>\r\n</html>";
                 cmsPageContent.Source = new HtmlWebViewSource
                 {
                     Html = htmlSource
@@ -82,6 +83,7 @@ namespace QuaroVio.Pages
             if (e.Url.StartsWith("http") || e.Url.StartsWith("mailto") || e.Url.StartsWith("tel"))
             {
                 e.Cancel = true;
+                lastUrl = "";
                 try
                 {
                     // The launch is not awaited, so the catch only sees errors thrown

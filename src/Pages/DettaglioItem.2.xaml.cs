@@ -71,6 +71,10 @@ namespace QuaroVio.Pages
                 {
                     controlErrore.Errore = ViewModel.Errore;
                 }
+                // A load cancelled because the page was left brings neither item nor error; the
+                // next appearance loads again.
+                if (ViewModel.Item == null && string.IsNullOrEmpty(ViewModel.Errore))
+                    return;
             }
             // Every step below reads ViewModel.Item without a null guard, so it relies on a load
             // with no error having set Item.

@@ -101,14 +101,12 @@ public partial class RepertorioItemPage : ContentPage
                 };
                 licenzaUrlLabel.GestureRecognizers.Add(new TapGestureRecognizer
                 {
-                    Command = new Command(() =>
+                    Command = new Command(async () =>
                     {
                         try
                         {
-                            // OpenAsync is not awaited, so the catch covers only the Uri
-                            // constructor failing on a malformed address; errors from launching
-                            // are not caught here.
-                            Launcher.OpenAsync(new Uri(item.LicenzaUrl));
+                            // A malformed address or a failed launch is logged here.
+                            await Launcher.OpenAsync(new Uri(item.LicenzaUrl));
                         }
                         catch (Exception ex)
                         {
@@ -158,13 +156,13 @@ public partial class RepertorioItemPage : ContentPage
             };
             fileLabel.GestureRecognizers.Add(new TapGestureRecognizer
             {
-                Command = new Command(() =>
+                Command = new Command(async () =>
                 {
                     try
                     {
-                        // Same rule as the licence link: a bad Media string throws in the Uri
-                        // constructor and is only logged, while launch errors escape the catch.
-                        Launcher.OpenAsync(new Uri(item.Media));
+                        // Same rule as the licence link: a bad Media string or a failed launch is
+                        // logged.
+                        await Launcher.OpenAsync(new Uri(item.Media));
                     }
                     catch (Exception ex)
                     {

@@ -63,6 +63,9 @@ namespace QuaroVio.Pages
                 {
                     var json = await ApiService.Instance.GetStringAsync(url);
                     var apiResponse = JsonSerializer.Deserialize<RepertorioPageModel>(json);
+                    // An answer to a search that a newer one has replaced is dropped, here and
+                    // again on the main thread, where the new search clears the list.
+                    if (text != _searchText) return;
 
                     // ✅ Resta su background, prepara tutto dai dati HTTP
                     if (apiResponse != null && apiResponse.Items.Count > 0)
@@ -72,6 +75,7 @@ namespace QuaroVio.Pages
                         _currentPage = apiResponse.CurrentPage + 1;
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
+                            if (text != _searchText) return;
                             foreach (var item in apiResponse.Items) items.Add(item);
                             _currentPage = apiResponse.CurrentPage + 1;
                             sezioneLoading.IsVisible = false;
@@ -82,6 +86,11 @@ namespace QuaroVio.Pages
                                 sezioneCaricaAltro.IsVisible = true;
                         });
                     }
+                    else if (apiResponse != null)
+                    {
+                        // An empty page ends the list: only the loader goes.
+                        MainThread.BeginInvokeOnMainThread(() => sezioneLoading.IsVisible = false);
+                    }
 
                     // This is checked separately from the items. When the server sends a message,
                     // the list is hidden and the message is shown, even if items also arrived.
@@ -89,6 +98,7 @@ namespace QuaroVio.Pages
                     {
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
+                            if (text != _searchText) return;
                             _currentPage = apiResponse.CurrentPage + 1;
                             sezioneLoading.IsVisible = false;
                             lblMessaggio.Text = apiResponse.Messaggio;

@@ -90,11 +90,12 @@ namespace QuaroVio.Services
 
         public async Task<PermissionStatus> RequestLocationPermissionsAsync()
         {
-            // The user is prompted only when the permission is not already granted.
+            // The user is prompted only when the permission is not already granted, and on the
+            // main thread, the only one a permission request may run on.
             var status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
             if (status != PermissionStatus.Granted)
             {
-                status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+                status = await MainThread.InvokeOnMainThreadAsync(Permissions.RequestAsync<Permissions.LocationWhenInUse>);
             }
             return status;
         }
@@ -153,6 +154,9 @@ namespace QuaroVio.Services
                     isNoNotificheOpenLocally = modals.Any(p => p is Pages.NoNotifichePage);
                 }
             });
+            // A warning page closed by the user is no longer open, so the next failure may show
+            // one again.
+            _isModalPageOpen &= isNoGPSOpenLocally || isNoNotificheOpenLocally;
 
             // A warning page pushed by this task stays while its cause stays: the cycle goes on, so
             // that the page is closed below once the permission has come back.
@@ -200,7 +204,7 @@ namespace QuaroVio.Services
                         // threshold goes out as a whole number, 30, and serves as the search
                         // radius.
                         var query = $"{apiService.GetApiUrl("markers")}&lat={location.Latitude.ToString().Replace(",", ".")}&lon={location.Longitude.ToString().Replace(",", ".")}&distance={(int)DistanceThresholdMeters}";
-                        var response = await apiService.GetAsync(query);
+                        using var response = await apiService.GetAsync(query);
                         if (response.IsSuccessStatusCode)
                         {
                             var jsonResponse = await response.Content.ReadAsStringAsync();

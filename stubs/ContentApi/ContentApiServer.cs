@@ -45,7 +45,7 @@ public static class ContentApiServer
             {
                 var cards = ids.Split(',').Select(s => items.FirstOrDefault(i => Id(i).ToString() == s.Trim())).Where(i => i != null)
                     .Select(i => new { ID = Id(i), Nome = Str(i, "Titolo"), Immagine = Str(i, "Immagine"), Tipo = Kind(i) }).ToList();
-                return Reply(new { Messaggio = cards.Count > 0 ? "" : "Nessun preferito trovato", Data = cards });
+                return Reply(new { Messaggio = cards.Count > 0 ? "" : "Nessun preferito trovato", Data = cards.Count > 0 ? cards : null });
             }
             var item = items.FirstOrDefault(i => Id(i).ToString() == id);
             if (item == null)

@@ -126,7 +126,7 @@ public sealed class Device : IPreferences, IGeolocation, ILauncher, IConnectivit
             harmony.Patch(permission.GetMethod(nameof(Permissions.BasePermission.CheckStatusAsync)),
                 prefix: new HarmonyMethod(typeof(Patches), nameof(PermissionStatusPrefix)));
             harmony.Patch(permission.GetMethod(nameof(Permissions.BasePermission.RequestAsync)),
-                prefix: new HarmonyMethod(typeof(Patches), nameof(PermissionStatusPrefix)));
+                prefix: new HarmonyMethod(typeof(Patches), nameof(PermissionRequestPrefix)));
             var alertManager = typeof(Microsoft.Maui.Controls.Application).Assembly
                 .GetType("Microsoft.Maui.Controls.Platform.AlertManager")!;
             harmony.Patch(alertManager.GetMethod("RequestAlert", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
@@ -142,6 +142,19 @@ public sealed class Device : IPreferences, IGeolocation, ILauncher, IConnectivit
                 _ => true
             };
             __result = Task.FromResult(granted ? PermissionStatus.Granted : PermissionStatus.Denied);
+            return false;
+        }
+
+        /// <summary>A permission not granted is asked for in the phone's dialog, which only the main thread opens.</summary>
+        private static bool PermissionRequestPrefix(object __instance, ref Task<PermissionStatus> __result)
+        {
+            PermissionStatusPrefix(__instance, ref __result);
+            if (__result.Result == PermissionStatus.Granted)
+                return false;
+            if (!MainThread.IsMainThread)
+                __result = Task.FromException<PermissionStatus>(new PermissionException("Permission request must be invoked on main thread."));
+            else
+                _current._output.WriteLine($"permission: {__instance.GetType().Name} asked");
             return false;
         }
 

@@ -1,3 +1,4 @@
+using QuaroVio.Models.ViewModels;
 using QuaroVio.Pages;
 using Xunit;
 
@@ -121,6 +122,36 @@ public class DetailsTests : PhoneTest
         Assert.Contains("[HeartButton] heart_empty.png", Screen());
         Assert.Equal("", Phone.Device.Get("favoriteHeartIds", "x"));
         Assert.Contains(Log.Lines, l => l.StartsWith("alert: Lista preferiti: Il contenuto è stato rimosso dai tuoi preferiti."));
+    }
+
+    [Fact]
+    public void FavouriteNoLongerOnTheServerShowsTheServerMessage()
+    {
+        Boot();
+        Phone.Device.Set("favoriteHeartIds", "999");
+        Phone.Tab("Altro");
+
+        Phone.Tap("I miei preferiti");
+
+        var preferiti = Screen();
+        Assert.Contains("[lblNoPreferiti] Nessun preferito trovato", preferiti);
+        Assert.DoesNotContain("[sezioneListaPreferiti]", preferiti);
+    }
+
+    [Fact]
+    public async Task ANewerLoadKeepsTheDetailsLoadingUntilItsOwnAnswer()
+    {
+        Boot();
+        var viewModel = new DettagliItemViewModel();
+
+        var first = viewModel.LoadDataAsync(100);
+        var second = viewModel.LoadDataAsync(101);
+        await first;
+
+        Assert.True(viewModel.IsLoading || second.IsCompleted);
+        await second;
+        Assert.False(viewModel.IsLoading);
+        Assert.Equal("Rocca Vecchia", viewModel.Item.Titolo);
     }
 
     [Fact]

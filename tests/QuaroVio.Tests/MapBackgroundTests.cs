@@ -59,6 +59,7 @@ public class MapBackgroundTests : PhoneTest
     {
         Boot(location: false);
         WaitFor(() => Screen().StartsWith("page: NoGPSPage"));
+        Assert.Contains("permission: LocationWhenInUse asked", Log.Lines);
 
         Phone.Tap("btnShowAppSettings");
         Assert.Contains("settings: opened", Log.Lines);
@@ -77,6 +78,9 @@ public class MapBackgroundTests : PhoneTest
         Phone.Tap("Chiudi");
 
         Assert.StartsWith("page: MainPage", Screen());
+        // Still without a fix, the next cycle shows the page again.
+        Phone.Wait(Cycle);
+        WaitFor(() => Screen().StartsWith("page: NoGPSPage"));
     }
 
     [Fact]

@@ -50,6 +50,15 @@ public class SearchArchiveTests : PhoneTest
         var none = Screen();
         Assert.Contains("[lblMessaggio] Nessun contenuto trovato per questa ricerca", none);
         Assert.DoesNotContain("[sezionePlaceholder]", none);
+
+        // A later search that finds something keeps its results after a detail page.
+        Phone.Type("searchBar", "borgo");
+        Phone.Tap("btnAvviaRicerca");
+        Phone.Tap("Il borgo premiato tra i più belli");
+        Phone.Back();
+        var back = Screen();
+        Assert.Contains("[collectionResults]", back);
+        Assert.DoesNotContain("Nessun contenuto trovato per questa ricerca", back);
     }
 
     [Fact]

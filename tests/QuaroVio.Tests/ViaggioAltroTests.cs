@@ -73,7 +73,7 @@ public class ViaggioAltroTests : PhoneTest
     }
 
     [Fact]
-    public void CmsPageShowsItsHtmlAndHandsLinksToTheLauncherOnce()
+    public void CmsPageShowsItsHtmlAndHandsEachLinkTapToTheLauncher()
     {
         Boot();
         Phone.Tab("Altro");
@@ -85,10 +85,22 @@ public class ViaggioAltroTests : PhoneTest
 
         Phone.Link("https://www.quaroni.example/accessibilita");
         Phone.Link("https://www.quaroni.example/accessibilita");
-        Assert.Single(Log.Lines, l => l == "open: https://www.quaroni.example/accessibilita");
+        Assert.Equal(2, Log.Lines.Count(l => l == "open: https://www.quaroni.example/accessibilita"));
 
         Phone.Back();
         Phone.Tap("Termini di utilizzo");
         Assert.Contains("<li>I contenuti sono forniti dal comune di Quaroni.</li>", Screen());
+    }
+
+    [Fact]
+    public void CmsPageWithUnreachableApiShowsTheError()
+    {
+        Boot();
+        Phone.Tab("Altro");
+        Api.Down();
+
+        Phone.Tap("ACCESSIBILITÀ");
+
+        Assert.Contains("[controlErrore]", Screen());
     }
 }

@@ -107,6 +107,7 @@ namespace QuaroVio.Models.ViewModels
             {
                 IsLoading = true;
                 Errore = "";
+                Messaggio = "";
                 
                 var response = await apiService.GetStringAsync(apiUrl, token);
 
@@ -147,7 +148,9 @@ namespace QuaroVio.Models.ViewModels
             }
             finally
             {
-                IsLoading = false;
+                // A load superseded by a newer one leaves IsLoading to that newer load.
+                if (token == _cts.Token)
+                    IsLoading = false;
             }
         }
     }

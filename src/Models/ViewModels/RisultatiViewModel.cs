@@ -175,14 +175,14 @@ namespace QuaroVio.Models.ViewModels
             {
                 var apiService = ApiService.Instance;
                 var apiUrl = apiService.GetApiUrl("search");
-                // Each filter begins with "&" and is appended directly to the URL from GetApiUrl.
+                // Each filter begins with "&" and is appended, escaped, to the URL from GetApiUrl.
                 // A null parameter is left out, but an empty string is still sent, as "&tema=".
                 string filters = "";
-                if (parametri.Tema != null) filters += "&tema=" + parametri.Tema;
-                if (parametri.Categoria != null) filters += "&categoria=" + parametri.Categoria;
-                if (parametri.SType != null) filters += "&sTipo=" + parametri.SType;
-                if (parametri.Type != null) filters += "&type=" + parametri.Type;
-                if (parametri.Etichetta != null) filters += "&etichetta=" + parametri.Etichetta;
+                if (parametri.Tema != null) filters += "&tema=" + Uri.EscapeDataString(parametri.Tema);
+                if (parametri.Categoria != null) filters += "&categoria=" + Uri.EscapeDataString(parametri.Categoria);
+                if (parametri.SType != null) filters += "&sTipo=" + Uri.EscapeDataString(parametri.SType);
+                if (parametri.Type != null) filters += "&type=" + Uri.EscapeDataString(parametri.Type);
+                if (parametri.Etichetta != null) filters += "&etichetta=" + Uri.EscapeDataString(parametri.Etichetta);
                 apiUrl += filters;
 
                 try
@@ -245,15 +245,15 @@ namespace QuaroVio.Models.ViewModels
                 var apiUrl = apiService.GetApiUrl("search");
                 string filters = "";
                 string type = "";
-                if (parametri.Tema != null) filters += "&tema=" + parametri.Tema;
-                if (parametri.Categoria != null) filters += "&categoria=" + parametri.Categoria;
-                if (parametri.SType != null) filters += "&sTipo=" + parametri.SType;
+                if (parametri.Tema != null) filters += "&tema=" + Uri.EscapeDataString(parametri.Tema);
+                if (parametri.Categoria != null) filters += "&categoria=" + Uri.EscapeDataString(parametri.Categoria);
+                if (parametri.SType != null) filters += "&sTipo=" + Uri.EscapeDataString(parametri.SType);
                 if (parametri.Type != null)
                 {
                     type = parametri.Type;
-                    filters += "&type=" + parametri.Type;
+                    filters += "&type=" + Uri.EscapeDataString(parametri.Type);
                 }
-                if (parametri.Etichetta != null) filters += "&etichetta=" + parametri.Etichetta;
+                if (parametri.Etichetta != null) filters += "&etichetta=" + Uri.EscapeDataString(parametri.Etichetta);
                 // The page is sent only when Page is set. Without it, the request asks for the
                 // same results as the first load.
                 if (parametri.Page != null) filters += "&page=" + parametri.Page;
@@ -271,31 +271,31 @@ namespace QuaroVio.Models.ViewModels
                         {
                             case "destinazione":
                                 if (data.items.destinazione != null)
-                                    Destinazioni = _destinazioni.Concat(data.items.destinazione).ToList();
+                                    Destinazioni = _destinazioni?.Concat(data.items.destinazione).ToList() ?? data.items.destinazione;
                                 break;
                             case "evento":
                                 if (data.items.evento != null)
-                                    Eventi = _eventi.Concat(data.items.evento).ToList();
+                                    Eventi = _eventi?.Concat(data.items.evento).ToList() ?? data.items.evento;
                                 break;
                             case "struttura":
                                 if (data.items.struttura != null)
-                                    Strutture = _strutture.Concat(data.items.struttura).ToList();
+                                    Strutture = _strutture?.Concat(data.items.struttura).ToList() ?? data.items.struttura;
                                 break;
                             case "post":
                                 if (data.items.post != null)
-                                    Posts = _posts.Concat(data.items.post).ToList();
+                                    Posts = _posts?.Concat(data.items.post).ToList() ?? data.items.post;
                                 break;
                             case "itinerario":
                                 if (data.items.itinerario != null)
-                                    Itinerari = _itinerari.Concat(data.items.itinerario).ToList();
+                                    Itinerari = _itinerari?.Concat(data.items.itinerario).ToList() ?? data.items.itinerario;
                                 break;
                             case "tappa":
                                 if (data.items.tappa != null)
-                                    Tappe = _tappe.Concat(data.items.tappa).ToList();
+                                    Tappe = _tappe?.Concat(data.items.tappa).ToList() ?? data.items.tappa;
                                 break;
                             case "interesse":
                                 if (data.items.interesse != null)
-                                    Interessi = _interessi.Concat(data.items.interesse).ToList();
+                                    Interessi = _interessi?.Concat(data.items.interesse).ToList() ?? data.items.interesse;
                                 break;
 
                         }
