@@ -23,6 +23,7 @@ namespace QuaroVio.Controls
                 typeof(GalleriaImmaginiControl),
                 new List<ImageItem>(),
                 BindingMode.TwoWay,
+                // The hint visibility follows the list, whether set through the setter or a binding.
                 propertyChanged: (bindable, oldValue, newValue) => ((GalleriaImmaginiControl)bindable).AggiornaVisibilitaLabelNote());
 
         public GalleriaImmaginiControl()
@@ -44,12 +45,7 @@ namespace QuaroVio.Controls
         public List<ImageItem> GalleriaImmagini
         {
             get => (List<ImageItem>)GetValue(GalleriaImmaginiProperty);
-            set
-            {
-                SetValue(GalleriaImmaginiProperty, value);
-                // The hint visibility is also recomputed when the list is set through a binding.
-                AggiornaVisibilitaLabelNote();
-            }
+            set => SetValue(GalleriaImmaginiProperty, value);
         }
 
         private void AggiornaVisibilitaLabelNote()
