@@ -119,7 +119,7 @@ namespace QuaroVio.Pages
                     TitoloStrutture.IsVisible = false;
                 }
 
-                if (!string.IsNullOrEmpty(ViewModel.MessaggioApi))
+                if (ViewModel.MessaggioApi != "")
                 {
                     sezioneMessaggio.IsVisible = true;
                     lblMessaggio.Text = ViewModel.MessaggioApi;

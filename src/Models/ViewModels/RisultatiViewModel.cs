@@ -196,8 +196,8 @@ namespace QuaroVio.Models.ViewModels
                     {
                         Errore = "";
                         Contatori = data.count;
-                        // An empty message leaves the previous MessaggioApi in place.
-                        if (data.messaggio != "")
+                        // An empty or missing message leaves the previous MessaggioApi in place.
+                        if (!string.IsNullOrEmpty(data.messaggio))
                             MessaggioApi = data.messaggio;
                         // A list is replaced only when the response includes that type. A type
                         // absent from this response keeps the results of the previous search.
