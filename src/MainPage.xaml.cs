@@ -98,8 +98,7 @@ namespace QuaroVio
                         // All search filters start empty; only Type, and Categoria or SType from
                         // the block's Args, are filled in.
                         ParametriRicerca nuoviParametri = new ParametriRicerca(null, null, null, null, null, null, null, 0, 0, null);
-                        string type = postTypeBlock.PostType;
-                        nuoviParametri.Type = type;
+                        nuoviParametri.Type = postTypeBlock.PostType;
                         if (postTypeBlock?.Args?.Count > 0)
                         {
                             foreach (EnteSummaryItemsArgs arg in postTypeBlock.Args)
@@ -133,11 +132,10 @@ namespace QuaroVio
             {
                 if (sender is Frame frame)
                 {
-                    var id = e.Parameter;
                     // Taps whose parameter is not an int do nothing beyond toggling the overlay.
-                    if (id is int param)
+                    if (e.Parameter is int id)
                     {
-                        await Navigation.PushAsync(new QuaroVio.Pages.DettaglioItem(param));
+                        await Navigation.PushAsync(new QuaroVio.Pages.DettaglioItem(id));
                     }
                 }
             }
@@ -154,10 +152,9 @@ namespace QuaroVio
             {
                 if (sender is Frame frame)
                 {
-                    var id = e.Parameter;
-                    if (id is int param)
+                    if (e.Parameter is int id)
                     {
-                        await Navigation.PushAsync(new QuaroVio.Pages.NotiziaItem(param));
+                        await Navigation.PushAsync(new QuaroVio.Pages.NotiziaItem(id));
                     }
                 }
             }

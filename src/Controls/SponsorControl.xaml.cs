@@ -32,8 +32,7 @@ namespace QuaroVio.Controls
             {
                 // The parameter is the tapped sponsor's SitoWeb, passed by the tap recognizer's
                 // CommandParameter.
-                var parameter = e.Parameter;
-                string url = parameter.ToString();
+                string url = e.Parameter.ToString();
                 try
                 {
                     // new Uri throws UriFormatException for a relative or malformed SitoWeb; like

@@ -58,7 +58,7 @@ public partial class NotiziaItem : ContentPage
                 }
                 else
                 {
-                    lblDate.Text = ViewModel.Item?.DataPubblicazione; ;
+                    lblDate.Text = ViewModel.Item?.DataPubblicazione;
                 }
             }
         }
@@ -89,11 +89,8 @@ public partial class NotiziaItem : ContentPage
         if (sender is Frame || sender is Label)
         {
             // Ottieni il parametro del comando
-            var itemId = e.Parameter;
-            if (itemId is int)
+            if (e.Parameter is int id)
             {
-                int id = (int)itemId;
-
                 // Naviga verso la pagina di dettaglio passando l'ID dell'elemento cliccato
                 await Navigation.PushAsync(new DettaglioItem(id));
             }

@@ -76,8 +76,7 @@ namespace QuaroVio.Services
 
         public string GetUrl(string route)
         {
-            string ret = LocalizationResourceManager.GetString("SiteURL") + "/" + route;
-            return ret;
+            return LocalizationResourceManager.GetString("SiteURL") + "/" + route;
         }
 
         public string GetApiLang()
@@ -120,8 +119,7 @@ namespace QuaroVio.Services
             {
                 // Non-success status codes do not throw here; the caller checks the status and
                 // disposes the response.
-                var response = await _httpClient.GetAsync(url, cancellationToken);
-                return response;
+                return await _httpClient.GetAsync(url, cancellationToken);
             }
             catch (System.OperationCanceledException)
             {

@@ -114,9 +114,7 @@ namespace QuaroVio.Models.ViewModels
             {
                 // Esegui la chiamata API
                 var apiService = ApiService.Instance;
-                string apiUrl = string.Empty;
-
-                apiUrl = apiService.GetApiUrl("discover");
+                string apiUrl = apiService.GetApiUrl("discover");
 
                 try
                 {

@@ -89,7 +89,7 @@ namespace QuaroVio.Models.ViewModels
                         }
                         // A null or empty list leaves the previous markers in place instead of
                         // clearing the map.
-                        if(json_res.Items != null && (json_res.Items).Count > 0)
+                        if(json_res.Items != null && json_res.Items.Count > 0)
                         {
                             Markers = json_res.Items;
                         }
