@@ -97,7 +97,7 @@ namespace QuaroVio
                     {
                         // All search filters start empty; only Type, and Categoria or SType from
                         // the block's Args, are filled in.
-                        ParametriRicerca nuoviParametri = new ParametriRicerca(null, null, null, null, null, null, null, 0, 0, null);
+                        ParametriRicerca nuoviParametri = new ParametriRicerca();
                         nuoviParametri.Type = postTypeBlock.PostType;
                         if (postTypeBlock?.Args?.Count > 0)
                         {

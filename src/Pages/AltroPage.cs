@@ -2,7 +2,7 @@ using QuaroVio.Models;
 
 namespace QuaroVio.Pages
 {
-	public partial class AltroPage : global::Microsoft.Maui.Controls.ContentPage
+	public partial class AltroPage : ContentPage
 	{
 		public AltroPage()
 			=> InitializeComponent();
@@ -22,7 +22,7 @@ namespace QuaroVio.Pages
 				if (sender is Frame frame && e.Parameter is string postType)
 				{
 					// Only the post type is set; every other field stays null or zero.
-					var parametri = new ParametriRicerca(null, null, postType, null, null, null, null, 0, 0, null);
+					var parametri = new ParametriRicerca(type: postType);
 					await Navigation.PushAsync(new ArchivioPage(parametri));
 				}
 			}
