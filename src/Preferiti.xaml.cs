@@ -64,9 +64,9 @@ public partial class Preferiti : ContentPage
                         // worker.
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
-                            foreach (var memory in apiResponse.Data)
+                            foreach (var preferito in apiResponse.Data)
                             {
-                                items.Add(memory);
+                                items.Add(preferito);
                             }
 
                             sezioneListaPreferiti.IsVisible = true;
@@ -113,11 +113,11 @@ public partial class Preferiti : ContentPage
 
     private async void OnPostTypeFrameTapped(object? sender, TappedEventArgs e)
     {
-        var post = sender as Frame;
+        var frame = sender as Frame;
 
         // The card id is read back from the TapGestureRecognizer's CommandParameter, bound to ID
         // in the item template; nothing happens unless it is an int.
-        var tap = post?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+        var tap = frame?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
         if (tap?.CommandParameter is int selectedId)
             await Navigation.PushAsync(new Pages.DettaglioItem(selectedId));
     }

@@ -146,20 +146,20 @@ public partial class RicercaPage : ContentPage
             semanticCollectionResults.IsVisible = false;
         }
 
-        var _apiService = ApiService.Instance;
+        var apiService = ApiService.Instance;
         // The query is escaped for the URL; a null query becomes an empty string.
         var query = Uri.EscapeDataString(text ?? "");
 
         if (page == 1)
         {
-            var url_s = _apiService.GetApiUrl("semantic_search") + "&q=" + query;
+            var url_s = apiService.GetApiUrl("semantic_search") + "&q=" + query;
             // Network calls and parsing run off the UI thread. Every change to the collections or
             // views is posted back with BeginInvokeOnMainThread.
             await Task.Run(async () =>
             {
                 try
                 {
-                    string response = await _apiService.GetStringAsync(url_s);
+                    string response = await apiService.GetStringAsync(url_s);
                     var apiResponse = JsonSerializer.Deserialize<RicercaSemanticaPageModel>(response);
                     if (apiResponse != null && apiResponse.Data.Count > 0)
                     {
@@ -210,11 +210,11 @@ public partial class RicercaPage : ContentPage
 
         await Task.Run(async () =>
         {
-            var url = _apiService.GetApiUrl("compact_search") + "&q=" + query + "&page=" + page;
+            var url = apiService.GetApiUrl("compact_search") + "&q=" + query + "&page=" + page;
 
             try
             {
-                string response = await _apiService.GetStringAsync(url);
+                string response = await apiService.GetStringAsync(url);
                 var apiResponse = JsonSerializer.Deserialize<RicercaPageModel>(response);
                 if (apiResponse != null && apiResponse.Items.Count > 0)
                 {
