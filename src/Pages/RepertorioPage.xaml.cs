@@ -67,7 +67,7 @@ namespace QuaroVio.Pages
                     // again on the main thread, where the new search clears the list.
                     if (text != _searchText) return;
 
-                    // ✅ Resta su background, prepara tutto dai dati HTTP
+                    // Resta su background, prepara tutto dai dati HTTP
                     if (apiResponse != null && apiResponse.Items.Count > 0)
                     {
                         // The next page to request is one past the page the server says it
